@@ -1,0 +1,27 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class Shroom : MonoBehaviour
+{
+
+    [SerializeField] private SpriteRenderer spriteRenderer;
+
+
+    public void Recycle() {
+        StartCoroutine(WaitToRecycle());
+	}
+
+    /// <summary>
+    /// Waits until no camera renders the sprite, then one more frame, before returning the object
+    /// to the pool.
+    /// </summary>
+    private IEnumerator WaitToRecycle() {
+        while (spriteRenderer.isVisible) {
+            yield return new WaitForEndOfFrame();
+        }
+        yield return new WaitForEndOfFrame();
+
+        gameObject.Recycle();
+    }
+}
