@@ -62,6 +62,7 @@ public class BurrowSpawner : MonoBehaviour
         burrowInstancesList = new List<Burrow>();
         treeInstancesList = new List<MapleTree>();
         StartCoroutine(RecycleMenuBurrowAndTree());
+        ActivateSpawner(true);
     }
 
 

@@ -544,7 +544,7 @@ public class Player : MonoBehaviour
     private IEnumerator Death(Animal attackerAnimal = null)
     {
         // Wait as long as knockback is executing
-        while (currentControllingAnimal.knockBackState != Animal.KnockBackState.none)
+        while (currentControllingAnimal.knockBackState != Animal.KnockBackState.off)
         {
             yield return new WaitForEndOfFrame();
         }

@@ -1,0 +1,28 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// A tree grown from a burrow. Its first child marks where a new seed sprouts.
+/// </summary>
+public class MapleTree : MonoBehaviour
+{
+    [SerializeField] private SpriteRenderer spriteRenderer;
+
+    public void Recycle()
+    {
+        StartCoroutine(WaitToRecycle());
+    }
+
+    /// <summary>
+    /// Waits until no camera renders the sprite, then returns the object to the pool.
+    /// </summary>
+    private IEnumerator WaitToRecycle()
+    {
+        while (spriteRenderer.isVisible)
+        {
+            yield return new WaitForEndOfFrame();
+        }
+
+        gameObject.Recycle();
+    }
+}
