@@ -79,6 +79,7 @@ public static class Program
         if (scene.messagePanel.activeSelf) s.AppendLine("  MESSAGE [" + scene.messageTitle.text + "] " + scene.messageText.text + "  (click OK)");
         if (scene.buttons["SpawnSeed"].gameObject.activeInHierarchy) s.AppendLine("  the SpawnSeed button is shown");
         if (scene.foodWebPanel.activeSelf) s.AppendLine("  FOOD WEB panel open (click CloseFoodWeb)");
+        if (scene.pausePanel.activeSelf) s.AppendLine("  PAUSED (click Resume)");
         if (scene.victoryPanel.activeSelf) s.AppendLine("  VICTORY: distance " + scene.victoryDistance.text + ", favourite animal " + scene.victoryFavAnimal.text + ", messages " + scene.victoryMessages.text + " (click CloseVictory)");
         s.AppendLine("  time scale " + F(Time.timeScale) + " | sound " + scene.soundLabel.text + (scene.audio.IsMuted() ? " (muted)" : ""));
         Animal controlled = scene.player.currentControllingAnimal;

@@ -14,7 +14,8 @@ public class MapleTree : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits until no camera renders the sprite, then returns the object to the pool.
+    /// Waits until no camera renders the sprite, then one more frame, before returning the object
+    /// to the pool.
     /// </summary>
     private IEnumerator WaitToRecycle()
     {
@@ -22,6 +23,7 @@ public class MapleTree : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
         }
+        yield return new WaitForEndOfFrame();
 
         gameObject.Recycle();
     }

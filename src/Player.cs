@@ -651,6 +651,10 @@ public class Player : MonoBehaviour
             // that made the tree keeps living as AI.
             currentControllingAnimal.Die(true);
         }
+        else
+        {
+            currentControllingAnimal.animalAI.EnableAI();
+        }
 
         cameraPlayerFollower.SetPositionToShow(seedPos);
         Animal.AnimalDirection newPlayerDirection = currentControllingAnimal.AnimalDirectionProperty;
