@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 public class ShroomSpawner : MonoBehaviour
@@ -6,7 +5,6 @@ public class ShroomSpawner : MonoBehaviour
     private static ShroomSpawner instance;
 
     [SerializeField] private Shroom shroomPrefab;
-    private List<Shroom> shroomInstancesList = new List<Shroom>();
 
     /// <summary>
     /// If read before Awake has run, finds the scene instance and runs its Awake early. Returns
@@ -43,16 +41,13 @@ public class ShroomSpawner : MonoBehaviour
         // shrooms share one depth.
         Shroom shroom = shroomPrefab.Spawn(transform, Vector3.zero, Quaternion.identity);
         shroom.transform.position = new Vector3(pos.x, pos.y, transform.position.z);
-        shroomInstancesList.Add(shroom);
         return shroom;
     }
 
     public void ClearAllShrooms() {
-        foreach (var shroom in shroomInstancesList) {
-            if (shroom.isActiveAndEnabled) {
-                shroom.Recycle();
-            }
+        // Spawned shrooms stay under this spawner; the active ones are in use.
+        foreach (var shroom in GetComponentsInChildren<Shroom>()) {
+            shroom.Recycle();
         }
-        shroomInstancesList.Clear();
     }
 }

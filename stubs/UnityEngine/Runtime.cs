@@ -271,7 +271,8 @@ namespace UnityEngine
 
         private static void PhysicsStep(float dt)
         {
-            var colliders = new List<Collider2D>();
+            // Each collider with the body it belongs to (null for none), found once a step.
+            var colliders = new Dictionary<Collider2D, Rigidbody2D>();
             foreach (GameObject go in objects)
             {
                 if (!go.activeInHierarchy) continue;
@@ -285,20 +286,19 @@ namespace UnityEngine
                     }
                     else if (component is Collider2D collider && collider.enabled)
                     {
-                        colliders.Add(collider);
+                        colliders.Add(collider, collider.attachedRigidbody);
                     }
                 }
             }
 
             // Solid contacts: a body's collider against a collider with no body.
             var touching = new HashSet<(Collider2D, Collider2D)>();
-            foreach (Collider2D moving in colliders)
+            foreach (var (moving, body) in colliders)
             {
-                Rigidbody2D body = moving.attachedRigidbody;
                 if (body == null || moving.isTrigger) continue;
-                foreach (Collider2D solid in colliders)
+                foreach (var (solid, solidBody) in colliders)
                 {
-                    if (solid.isTrigger || solid.attachedRigidbody != null) continue;
+                    if (solid.isTrigger || solidBody != null) continue;
                     Overlap(moving, solid, out float overlapX, out float overlapY, out Vector2 delta);
                     var pair = (moving, solid);
                     if (overlapX > 0 && overlapY > 0)
@@ -335,13 +335,14 @@ namespace UnityEngine
 
             // Triggers: one enter per overlap, sent to the scripts on both sides.
             var overlapping = new HashSet<(Collider2D, Collider2D)>();
-            for (int i = 0; i < colliders.Count; i++)
+            var all = colliders.Keys.ToList();
+            for (int i = 0; i < all.Count; i++)
             {
-                for (int j = i + 1; j < colliders.Count; j++)
+                for (int j = i + 1; j < all.Count; j++)
                 {
-                    Collider2D a = colliders[i], b = colliders[j];
+                    Collider2D a = all[i], b = all[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    Rigidbody2D bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+                    Rigidbody2D bodyA = colliders[a], bodyB = colliders[b];
                     if ((bodyA == null && bodyB == null) || bodyA == bodyB) continue;
                     Overlap(a, b, out float overlapX, out float overlapY, out _);
                     if (overlapX <= 0 || overlapY <= 0) continue;
