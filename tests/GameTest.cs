@@ -83,10 +83,4 @@ public abstract class GameTest : IDisposable
     {
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
-
-    /// <summary>Sets a serialized field, as the scene would.</summary>
-    protected static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
 }

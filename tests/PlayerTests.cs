@@ -94,15 +94,15 @@ public class PlayerTests : GameTest
         Started(Animal.AnimalType.rat);
         Assert.Equal(1, scene.hungerBar.fillAmount);
         Assert.Equal(scene.fullColor, scene.hungerBar.color);
-        Set(P, "currentHunger", 0.76f);
-        Set(P, "currentHealth", 1.5f);
+        GameScene.Set(P, "currentHunger", 0.76f);
+        GameScene.Set(P, "currentHealth", 1.5f);
         Wait(1.04f);
         Assert.Equal(0.76f - 4 * 0.0033f, scene.hungerBar.fillAmount, 4);
         Assert.Equal(scene.hungryColor, scene.hungerBar.color);
         float health = scene.healthBar.fillAmount * 3;
         Assert.InRange(health, 1.519f, 1.531f);
 
-        Set(P, "currentHunger", 0f);
+        GameScene.Set(P, "currentHunger", 0f);
         Wait(1.04f);
         Assert.Equal((health - 4 * 0.01f) / 3, scene.healthBar.fillAmount, 4);
     }
@@ -120,8 +120,8 @@ public class PlayerTests : GameTest
         {
             AchievementManager.ObtainAchievementByMessage(chain[i][0], chain[i][1]);
         }
-        Set(P, "currentHunger", 0f);
-        Set(P, "currentHealth", 0.01f);
+        GameScene.Set(P, "currentHunger", 0f);
+        GameScene.Set(P, "currentHealth", 0.01f);
         Wait(0.26f);
         Assert.True(MessageShown(title, message));
         Assert.Equal(0, scene.healthBar.fillAmount);
@@ -132,7 +132,7 @@ public class PlayerTests : GameTest
     public void TouchingPreyEatsItRestoresAThirdOfHungerThenTheAchievementsChain()
     {
         Control(Animal.AnimalType.cougar);
-        Set(P, "currentHunger", 0.5f);
+        GameScene.Set(P, "currentHunger", 0.5f);
         Animal fox = Spawn(Animal.AnimalType.fox, 320, Animal.AnimalDirection.left);
         Animal fox2 = Spawn(Animal.AnimalType.fox, 340, Animal.AnimalDirection.left);
         Until(() => scene.messagePanel.activeSelf);

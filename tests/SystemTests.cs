@@ -14,7 +14,7 @@ public class SystemAchievementTests : GameTest
     {
         Control(Animal.AnimalType.fox);
         Wait(1);
-        Set(LoL.Instance, "<LastGameState>k__BackingField", null);
+        GameScene.Set(LoL.Instance, "<LastGameState>k__BackingField", null);
         Assert.True(scene.messageController.ShowAchievementMessage("populationTitle", "populationMessage"));
         Assert.False(scene.messageController.ShowAchievementMessage("populationTitle", "populationMessage"));
         Assert.Equal(1f / 46, scene.knowledgeBar.fillAmount, 5);

@@ -27,7 +27,7 @@ public class WorldTests : GameTest
     public void HungryFlyTurnsCarcassesIntoBurrowsAndTheThirdGrowsATreeAndASeed()
     {
         Animal fly = Control(T.fly);
-        Set(scene.player, "currentHunger", 0.01f);
+        GameScene.Set(scene.player, "currentHunger", 0.01f);
         Animal[] carcasses = { Spawn(T.rat, 305, L, true), Spawn(T.fox, 310, L, true), Spawn(T.rat, 315, L, true) };
         var trees = Get<List<MapleTree>>(scene.burrowSpawner, "treeInstancesList");
         PlayUntil(() => !carcasses[1].gameObject.activeSelf);
@@ -52,7 +52,7 @@ public class WorldTests : GameTest
     public void CarcassIsLeftAloneUnlessAHungryFlyTouchesIt(T type, float hunger)
     {
         Control(type);
-        Set(scene.player, "currentHunger", hunger);
+        GameScene.Set(scene.player, "currentHunger", hunger);
         Animal carcass = Spawn(T.rat, 305, L, true);
         PlayUntil(() => false, 3);
         Assert.True(carcass.gameObject.activeSelf);
@@ -97,8 +97,8 @@ public class WorldTests : GameTest
     public void TimedSpawnsComeAheadFacingThePlayerAndAnotherDirectionResetsThem()
     {
         Animal rat = Control(T.rat);
-        Set(scene.animalSpawner, "spawnBehindChange", 0f);
-        Set(scene.animalSpawner, "spawnAsCarcassChance", 0f);
+        GameScene.Set(scene.animalSpawner, "spawnBehindChange", 0f);
+        GameScene.Set(scene.animalSpawner, "spawnAsCarcassChance", 0f);
         scene.animalSpawner.ActivateSpawner(true);
         Wait(1.4f);
         Assert.Empty(Spawned);
@@ -133,8 +133,8 @@ public class WorldTests : GameTest
         Control(T.rat);
         string[] names = { "flySpawnFactor", "seedSpawnFactor", "ratSpawnFactor", "foxSpawnFactor", "pumaSpawnFactor" };
         int[] factors = { fly, seed, rat, fox, puma };
-        for (int i = 0; i < 5; i++) Set(scene.animalSpawner, names[i], factors[i]);
-        Set(scene.animalSpawner, "spawnAsCarcassChance", 1f);
+        for (int i = 0; i < 5; i++) GameScene.Set(scene.animalSpawner, names[i], factors[i]);
+        GameScene.Set(scene.animalSpawner, "spawnAsCarcassChance", 1f);
         for (int i = 0; i < 5; i++) scene.animalSpawner.SpawnRandomAnimal();
         Assert.Equal(only == T.NONE ? 0 : 5, Spawned.Count);
         Assert.All(Spawned, a => Assert.True(a.animalType == only && a.isDead == (only != T.seed)));
@@ -148,7 +148,7 @@ public class WorldTests : GameTest
     public void RandomSpawnsComeAheadOrBehind(Animal.AnimalDirection playerDirection, float behindChance, float offset, Animal.AnimalDirection facing)
     {
         Animal player = Control(T.rat, 300, playerDirection);
-        Set(scene.animalSpawner, "spawnBehindChange", behindChance);
+        GameScene.Set(scene.animalSpawner, "spawnBehindChange", behindChance);
         scene.animalSpawner.SpawnRandomAnimal();
         Assert.Equal(player.transform.position.x + offset, Spawned[0].transform.position.x, 2);
         Assert.Equal(facing, Spawned[0].AnimalDirectionProperty);
@@ -173,8 +173,8 @@ public class WorldTests : GameTest
         Burrow menu = scene.burrowSpawner.GetComponentInChildren<Burrow>();
         MapleTree menuTree = menu.GetComponentInChildren<MapleTree>();
         Animal rat = Control(T.rat);
-        Set(scene.burrowSpawner, "minSpawnTime", 1f);
-        Set(scene.burrowSpawner, "maxSpawnTime", 1f);
+        GameScene.Set(scene.burrowSpawner, "minSpawnTime", 1f);
+        GameScene.Set(scene.burrowSpawner, "maxSpawnTime", 1f);
         scene.burrowSpawner.ActivateSpawner(true);
         var burrows = Get<List<Burrow>>(scene.burrowSpawner, "burrowInstancesList");
         for (int i = 0; i < 100 && burrows.Count == 0; i++) EngineHost.Frame();
@@ -286,7 +286,7 @@ public class WorldTests : GameTest
         Wait(1);
         float young = Get<float>(age, "age"), youngSpeed = animal.GetAnimalSpeed();
         Assert.Equal(Mathf.Lerp(0.8f, 1.2f, young), sprite.localScale.x, 3);
-        Set(age, "ageStepValue", 0.05f);
+        GameScene.Set(age, "ageStepValue", 0.05f);
         Wait(1.5f);
         Assert.Equal(1, Get<float>(age, "age"));
         Assert.Equal(1.2f, sprite.localScale.x, 3);

@@ -38,6 +38,7 @@ namespace UnityEngine
             Runtime.contacts.Clear();
             Runtime.triggers.Clear();
             Input.held.Clear();
+            Runtime.fixedAccumulator = 0;
             Time.Reset();
         }
     }
@@ -50,7 +51,7 @@ namespace UnityEngine
         internal static readonly HashSet<(Collider2D, Collider2D)> triggers = new HashSet<(Collider2D, Collider2D)>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static bool inEndOfFrame;
-        private static float fixedAccumulator;
+        internal static float fixedAccumulator;
 
         private static MethodInfo Method(Type type, string name)
         {
