@@ -237,6 +237,7 @@ public class AnimalSpawner : MonoBehaviour
             return null;
         }
         animal.AnimalDirectionProperty = direction;
+        animalInstancesList.Remove(animal);
         animalInstancesList.Add(animal);
         // A seed is never turned into a carcass.
         if (spawnAsCarcass && animal.animalType != Animal.AnimalType.seed)

@@ -168,6 +168,22 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void AnAnimalRecycledByAHoleAndHandedOutAgainIsListedOnceSoTheResetKeepsItWhenControlled()
+    {
+        Control(T.rat, 300, L);
+        Animal rat = Spawn(T.rat, 168.6f, R, y: -7);
+        Wait(1);
+        Assert.False(rat.gameObject.activeSelf);
+        Animal again = Spawn(T.rat, 295, R);
+        Assert.Same(rat, again);
+        Assert.Single(Spawned, a => a == again);
+        scene.player.InitializeAnimal(again);
+        Wait(0.1f);
+        Assert.True(again.gameObject.activeSelf);
+        Assert.Same(again, scene.player.currentControllingAnimal);
+    }
+
+    [Fact]
     public void BurrowSpawnerKeepsThreeTimedBurrowsAheadAndTheMenuBurrowGoesAfterTwoSeconds()
     {
         Burrow menu = scene.burrowSpawner.GetComponentInChildren<Burrow>();
