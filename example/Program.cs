@@ -38,6 +38,8 @@ public static class Program
         switch (command)
         {
             case "click":
+                // The victory panel covers the screen: only its own buttons can be clicked.
+                if (scene.victoryPanel.activeSelf && (argument == "Sound" || scene.buttons.TryGetValue(argument, out var covered) && covered.transform.parent != scene.victoryPanel.transform)) return argument + " is covered by the victory panel.";
                 if (argument == "Sound")
                 {
                     scene.soundToggle.isOn = !scene.soundToggle.isOn;

@@ -534,9 +534,6 @@ public class Player : MonoBehaviour
         {
             isPlayerDead = true;
             Debug.LogWarningFormat(currentControllingAnimal, PLAYER_RICH_LOG, "Died without health: " + currentControllingAnimal.name);
-            // Hunger is zeroed on death, so CheckForMessagesOnDeath below always sees
-            // currentHunger 0. Its hunger-based messages cannot appear on this path.
-            UpdateHunger(0);
             StartCoroutine(Death(attackerAnimal));
         }
     }
@@ -553,6 +550,7 @@ public class Player : MonoBehaviour
         currentControllingAnimal.Die((attackerAnimal != null));
 
         CheckForMessagesOnDeath(attackerAnimal);
+        UpdateHunger(0);
 
         if (attackerAnimal != null)
         {

@@ -76,14 +76,23 @@ public class SaveManager : MonoBehaviour
 
 
 #if UNITY_WEBGL
+    void Start() {
+        LOLSDK.Instance.LoadState(state => AchievementManager.ObtainAchievementsInJSON(SimpleJSON.JSON.Parse(state)));
+    }
+
     void SaveProgress(int score, int obtainedCount, int count) {
         LOLSDK.Instance.SubmitProgress(score, obtainedCount, count);
+        LOLSDK.Instance.SaveState(AchievementManager.GenerateSimpleAchievementJSON().ToString());
     }
 
     void GameCompleted() {
         LOLSDK.Instance.GameStateChanged(LOLSDK.GameState.COMPLETED);
     }
 #else
+	void Start()
+	{
+	}
+
 	void SaveProgress(int score, int obtainedCount, int count)
 	{
 	}

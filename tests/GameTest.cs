@@ -18,6 +18,7 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         UnityEngine.Random.InitState(1);
+        System.IO.File.Delete(LoLSDK.LOLSDK.StatePath);
         scene = GameScene.Build();
         EngineHost.Frame();
     }

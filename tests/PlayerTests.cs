@@ -170,7 +170,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void AWallKnocksBackSpikesAndAHoleHurtAndAFallRespawnsAFlyBehindAfterTheBlackFade()
+    public void AWallKnocksBackSpikesAndAHoleHurtAndAFallShowsALifeCycleMessageAndRespawnsAFlyBehindAfterTheBlackFade()
     {
         Animal rat = Control(Animal.AnimalType.rat, 50);
         Until(() => scene.healthBar.fillAmount < 1);
@@ -185,6 +185,8 @@ public class PlayerTests : GameTest
         rat = Control(Animal.AnimalType.rat, 160);
         Until(() => scene.healthBar.fillAmount < 1);
         Assert.Equal(0, scene.healthBar.fillAmount);
+        for (int i = 0; i < 100 && !scene.messagePanel.activeSelf; i++) EngineHost.Frame();
+        Assert.True(MessageShown("lifeCycleTitle", "lifeCycleStagesMessage"));
         Until(() => scene.blackFade.GetBool("black"));
         Until(() => Time.timeScale == 5);
         Until(() => !scene.blackFade.GetBool("black"));
@@ -192,6 +194,10 @@ public class PlayerTests : GameTest
         Animal fly = Array.Find(scene.animalSpawner.GetComponentsInChildren<Animal>(), a => a.animalType == Animal.AnimalType.fly);
         Assert.Equal(rat.transform.position.x - 10, fly.transform.position.x, 1);
         Until(() => P.currentControllingAnimal == fly);
+
+        Control(Animal.AnimalType.rat, 160);
+        for (int i = 0; i < 100 && !scene.messagePanel.activeSelf; i++) EngineHost.Frame();
+        Assert.True(MessageShown("lifeCycleTitle", "lifeCycleDifferentMessage"));
     }
 
     [Theory]

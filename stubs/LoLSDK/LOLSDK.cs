@@ -1,6 +1,6 @@
 // Stand-in for the game platform's SDK (LoLSDK), written from its caller in this project
 // (SaveManager). Calls are logged with UnityEngine.Debug.Log and the last values are kept so tests
-// can read them.
+// can read them. The saved state is kept in one file beside this assembly, so the next start finds it.
 namespace LoLSDK {
 
 	public class LOLSDK {
@@ -25,6 +25,23 @@ namespace LoLSDK {
 			LastScore = score;
 			LastCurrentProgress = currentProgress;
 			LastMaximumProgress = maximumProgress;
+		}
+
+		/// <summary>The file that SaveState writes and LoadState reads; deleting it starts afresh.</summary>
+		public static readonly string StatePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(LOLSDK).Assembly.Location), "lolsdk-state.json");
+
+		public void SaveState(string data) {
+			UnityEngine.Debug.Log("LOLSDK.SaveState(" + data + ")");
+			System.IO.File.WriteAllText(StatePath, data);
+		}
+
+		/// <summary>Hands the saved text to the callback; does nothing when nothing is saved.</summary>
+		public void LoadState(System.Action<string> callback) {
+			bool saved = System.IO.File.Exists(StatePath);
+			UnityEngine.Debug.Log("LOLSDK.LoadState(" + (saved ? StatePath : "nothing saved") + ")");
+			if (saved) {
+				callback(System.IO.File.ReadAllText(StatePath));
+			}
 		}
 
 		public void GameStateChanged(GameState state) {
