@@ -97,7 +97,7 @@ public static class AchievementManager {
 	public static JSONNode GenerateSimpleAchievementJSON() {
 		// Entries are added without keys, so the stored result is a list of simplified
 		// achievements.
-		JSONNode achievementStorageData = JSON.Parse("{}");
+		JSONNode achievementStorageData = JSON.Parse("[]");
 		foreach(KeyValuePair<int, Achievement> data in achievementMap) {
 			achievementStorageData.Add(data.Value.ToSimplifiedJSON());
 		}

@@ -379,7 +379,7 @@ public class Animal : MonoBehaviour {
 									// Extra lift falls off with the square of elapsed time, e.g.
 									// 0.25 s into a 0.5 s window gives (1-0.5)^2 = 0.25 of the
 									// jump multiplier.
-									float a = 1 - (time_since_jump / max_jump_time);
+									float a = 1 - (time_since_jump / max_hold_jump_time);
 									a = a * a;
 									float a2 = jump_multiplier * a;
 									Vector2 pos = rigidBody2D.velocity;

@@ -68,8 +68,8 @@ public class AnimalBodyCollider : MonoBehaviour
             {
                 Debug.LogError("Can't get wallHitMap value for " + other.collider.name, other.collider.gameObject);
             }
-            wallHitMap.Remove(other.collider);
         }
+        wallHitMap.Remove(other.collider);
 
         if (countedOnGround)
         {

@@ -213,7 +213,7 @@ public class AnimalSpawner : MonoBehaviour
         // height.
         var v3 = spawnPosition == null ?
             new Vector2(Player.Instance.currentControllingAnimal.transform.position.x + 50 * (int)Player.Instance.currentControllingAnimal.AnimalDirectionProperty * (spawnBehind ? -1 : 1),
-                transform.position.y + heigthOffset) :
+                transform.position.y) :
             spawnPosition.GetValueOrDefault();
         SpawnAnimal(animalType, v3, spawnDirection, spawnAsCarcass);
     }//spawnRandomAnimal

@@ -49,6 +49,8 @@ public class Audio : MonoBehaviour
 
     void Awake()
     {
+        // Instance may already have run it before Unity's own call.
+        if (instance == this) return;
         // Keeps a single instance across scenes; later copies destroy themselves.
         if (instance != null && instance != this)
         {

@@ -31,6 +31,8 @@ public class CameraPlayerFollower : MonoBehaviour
     private void Awake()
     {
         camera = GetComponent<Camera>();
+        // A target set in the inspector is followed from the start, as SetAnimalToFollow would.
+        playerRb2d = animalTarget ? animalTarget.GetComponent<Rigidbody2D>() : null;
         // Starting target is 20 units below, so with no animal set the camera drifts there.
         posTarget = transform.position + Vector3.down * 20;
         if (CameraDirectionChangedEvent == null)
@@ -58,6 +60,7 @@ public class CameraPlayerFollower : MonoBehaviour
     public void SetPositionToShow(Vector3 v3)
     {
         animalTarget = null;
+        playerRb2d = null;
         posTarget = v3;
     }
 

@@ -33,6 +33,8 @@ public class SaveManager : MonoBehaviour
 
 	protected void Awake()
 	{
+		// Instance may already have run it before Unity's own call.
+		if (instance == this) return;
 		if (instance != null && instance != this)
 		{
 			Debug.LogError("Destroyed duplicate SaveManager instance " + gameObject.name);

@@ -48,6 +48,22 @@ public class PlayerTests : GameTest
         Program.Run(scene, "lift", "");
         Wait(0.5f);
         Assert.True(fly.transform.position.y < 14);
+
+        // At half speed the extra lift has faded out by the end of the hold window.
+        rat = Control(Animal.AnimalType.rat, 700);
+        Wait(1);
+        TimescaleController.SetTimeScale(0.5f);
+        Program.Run(scene, "hold", "");
+        Rigidbody2D body = rat.GetComponent<Rigidbody2D>();
+        float lastGain = 0, gain = 0;
+        for (int i = 0; i < 50 && rat.jumpingHigher; i++)
+        {
+            lastGain = gain;
+            float before = body.velocity.y;
+            EngineHost.Frame();
+            gain = body.velocity.y - before;
+        }
+        Assert.True(lastGain < 0);
     }
 
     [Fact]

@@ -193,6 +193,23 @@ public class SystemSoundTests : GameTest
         Assert.Same(scene.defaultSnap, AudioMixerSnapshot.inForce);
         Assert.Equal("Sound on", scene.soundLabel.text);
         Assert.Equal(new Color(0.2f, 0.8f, 0.2f), background.color);
+
+        // A manager that another script reads through Instance before its own Awake still loads each clip once.
+        var holder = new GameObject("Holder");
+        holder.SetActive(false);
+        Audio copy = Object.Instantiate(scene.audio, holder.transform);
+        copy.audiosSFX = new List<AudioSource>();
+        Object.Destroy(scene.audio.gameObject);
+        holder.AddComponent<ReadsAudioInAwake>();
+        holder.SetActive(true);
+        Wait(1);
+        Assert.Equal(20, copy.audiosSFX.Count);
+        Assert.True(Get<AudioSource>(copy, "amb").isPlaying);
+    }
+
+    private class ReadsAudioInAwake : MonoBehaviour
+    {
+        void Awake() { Assert.NotNull(Audio.Instance); }
     }
 }
 
@@ -258,6 +275,15 @@ public class SystemCameraTests : GameTest
         Wait(2);
         Assert.InRange(ViewportX(left), 0.75f, 0.9f);
         Assert.True(far.material.mainTextureOffset.x < offset - 0.05f);
+
+        // A camera whose target is set in the scene, not through SetAnimalToFollow, follows it as well.
+        var cameraObject = new GameObject("Camera");
+        cameraObject.SetActive(false);
+        Camera camera = cameraObject.AddComponent<Camera>();
+        GameScene.Set(cameraObject.AddComponent<CameraPlayerFollower>(), "animalTarget", left);
+        cameraObject.SetActive(true);
+        Wait(2);
+        Assert.InRange(camera.WorldToViewportPoint(left.transform.position).x, 0.75f, 0.9f);
     }
 }
 
