@@ -382,9 +382,9 @@ public class Animal : MonoBehaviour {
 									float a = 1 - (time_since_jump / max_hold_jump_time);
 									a = a * a;
 									float a2 = jump_multiplier * a;
-									Vector2 pos = rigidBody2D.velocity;
-									pos.y += a2 * 0.016f;
-									rigidBody2D.velocity = pos;
+									Vector2 velocity = rigidBody2D.velocity;
+									velocity.y += a2 * 0.016f;
+									rigidBody2D.velocity = velocity;
 								} else {
 									jumpingHigher = false;
 								}

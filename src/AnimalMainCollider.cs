@@ -45,8 +45,8 @@ public class AnimalMainCollider : MonoBehaviour
             }
             else if (other.gameObject.layer == LayerMain.Burrow)
             {
-                Burrow hole = other.gameObject.GetComponent<Burrow>();
-                Player.Instance.BurrowHit(hole);
+                Burrow burrow = other.gameObject.GetComponent<Burrow>();
+                Player.Instance.BurrowHit(burrow);
             }
         }
         else

@@ -152,26 +152,26 @@ public class AnimalSpawner : MonoBehaviour
         if (total == 0) return;
 
         int choice = Random.Range(0, total);
-        int animalType = 0;
+        int prefabIndex = 0;
         if (choice < flySpawnFactor)
         {
-            animalType = 0;
+            prefabIndex = 0;
         }
         else if (choice < flySpawnFactor + seedSpawnFactor)
         {
-            animalType = 1;
+            prefabIndex = 1;
         }
         else if (choice < flySpawnFactor + seedSpawnFactor + ratSpawnFactor)
         {
-            animalType = 2;
+            prefabIndex = 2;
         }
         else if (choice < flySpawnFactor + seedSpawnFactor + ratSpawnFactor + foxSpawnFactor)
         {
-            animalType = 3;
+            prefabIndex = 3;
         }
         else if (choice < flySpawnFactor + seedSpawnFactor + ratSpawnFactor + foxSpawnFactor + pumaSpawnFactor)
         {
-            animalType = 4;
+            prefabIndex = 4;
         }
 
         float probability = Random.Range(0f, 1f);
@@ -215,7 +215,7 @@ public class AnimalSpawner : MonoBehaviour
             new Vector2(Player.Instance.currentControllingAnimal.transform.position.x + 50 * (int)Player.Instance.currentControllingAnimal.AnimalDirectionProperty * (spawnBehind ? -1 : 1),
                 transform.position.y) :
             spawnPosition.GetValueOrDefault();
-        SpawnAnimal(animalType, v3, spawnDirection, spawnAsCarcass);
+        SpawnAnimal(prefabIndex, v3, spawnDirection, spawnAsCarcass);
     }//spawnRandomAnimal
 
     public Animal SpawnAnimal(Animal.AnimalType type, Vector3 v3, Animal.AnimalDirection direction, bool spawnAsCarcass)

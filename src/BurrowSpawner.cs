@@ -30,14 +30,14 @@ public class BurrowSpawner : MonoBehaviour
         {
             if (instance == null)
             {
-                var nullOrAnimalSpawner = FindObjectOfType<BurrowSpawner>();
-                if (nullOrAnimalSpawner == null)
+                var nullOrBurrowSpawner = FindObjectOfType<BurrowSpawner>();
+                if (nullOrBurrowSpawner == null)
                 {
                     Debug.LogError("Couldn't find any BurrowSpawner instances in the scene");
                 }
                 else
                 {
-                    nullOrAnimalSpawner.Awake();
+                    nullOrBurrowSpawner.Awake();
                 }
             }
             return instance;

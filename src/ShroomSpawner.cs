@@ -13,12 +13,12 @@ public class ShroomSpawner : MonoBehaviour
     public static ShroomSpawner Instance {
         get {
             if (instance == null) {
-                ShroomSpawner player = FindObjectOfType<ShroomSpawner>();
-                if (player == null) {
+                ShroomSpawner spawner = FindObjectOfType<ShroomSpawner>();
+                if (spawner == null) {
                     Debug.LogError("Couldn't find any Player instances in the scene");
                     return null;
                 }
-                player.Awake();
+                spawner.Awake();
             }
 
             return instance;
