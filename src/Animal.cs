@@ -373,17 +373,16 @@ public class Animal : MonoBehaviour {
 
 							if(jumpingHigher) {
 								time_since_jump = Time.unscaledTime - jump_start_time;
-								float jump_multiplier = tempJumpScaler;
 								float max_hold_jump_time = max_jump_time * Time.timeScale;
 								if(time_since_jump < max_hold_jump_time) {
 									// Extra lift falls off with the square of elapsed time, e.g.
 									// 0.25 s into a 0.5 s window gives (1-0.5)^2 = 0.25 of the
 									// jump multiplier.
-									float a = 1 - (time_since_jump / max_hold_jump_time);
-									a = a * a;
-									float a2 = jump_multiplier * a;
+									float falloff = 1 - (time_since_jump / max_hold_jump_time);
+									falloff = falloff * falloff;
+									float lift = tempJumpScaler * falloff;
 									Vector2 velocity = rigidBody2D.velocity;
-									velocity.y += a2 * 0.016f;
+									velocity.y += lift * 0.016f;
 									rigidBody2D.velocity = velocity;
 								} else {
 									jumpingHigher = false;

@@ -211,26 +211,26 @@ public class AnimalSpawner : MonoBehaviour
 
         // Default spawn is 50 units along the facing direction, or 50 behind, at the spawner
         // height.
-        var v3 = spawnPosition == null ?
+        var position = spawnPosition == null ?
             new Vector2(Player.Instance.currentControllingAnimal.transform.position.x + 50 * (int)Player.Instance.currentControllingAnimal.AnimalDirectionProperty * (spawnBehind ? -1 : 1),
                 transform.position.y) :
             spawnPosition.GetValueOrDefault();
-        SpawnAnimal(prefabIndex, v3, spawnDirection, spawnAsCarcass);
+        SpawnAnimal(prefabIndex, position, spawnDirection, spawnAsCarcass);
     }//spawnRandomAnimal
 
-    public Animal SpawnAnimal(Animal.AnimalType type, Vector3 v3, Animal.AnimalDirection direction, bool spawnAsCarcass)
+    public Animal SpawnAnimal(Animal.AnimalType type, Vector3 position, Animal.AnimalDirection direction, bool spawnAsCarcass)
     {
-        return SpawnAnimal((int)type - 1, v3, direction, spawnAsCarcass);
+        return SpawnAnimal((int)type - 1, position, direction, spawnAsCarcass);
     }
 
-    Animal SpawnAnimal(int prefabIndex, Vector3 v3, Animal.AnimalDirection direction, bool spawnAsCarcass)
+    Animal SpawnAnimal(int prefabIndex, Vector3 position, Animal.AnimalDirection direction, bool spawnAsCarcass)
     {
         // Z steps 0.1 back per spawn over a cycle of 10 so overlapping sprites do not fight for
         // draw order.
-        v3 += Vector3.up * heigthOffset + Vector3.back * 0.1f * cyclingZIndex;
+        position += Vector3.up * heigthOffset + Vector3.back * 0.1f * cyclingZIndex;
         cyclingZIndex++;
         cyclingZIndex %= 10;
-        var animal = animalPrefabsList[prefabIndex].Spawn(transform, v3, Quaternion.identity);
+        var animal = animalPrefabsList[prefabIndex].Spawn(transform, position, Quaternion.identity);
         if (animal == null)
         {
             Debug.LogWarning("It was not possible to spawn animal with index " + prefabIndex);
@@ -253,14 +253,14 @@ public class AnimalSpawner : MonoBehaviour
     /// </summary>
     public void SetPlayerAnimal(Animal newAnimal)
     {
-        var t = Player.Instance.currentControllingAnimal;
-        if (t != null)
+        var previousAnimal = Player.Instance.currentControllingAnimal;
+        if (previousAnimal != null)
         {
-            t.name = t.name.Replace("-PLAYER", string.Empty);
-            if (t.isActiveAndEnabled)
+            previousAnimal.name = previousAnimal.name.Replace("-PLAYER", string.Empty);
+            if (previousAnimal.isActiveAndEnabled)
             {
-                t.animalAI.EnableAI();
-                animalInstancesList.Add(t);
+                previousAnimal.animalAI.EnableAI();
+                animalInstancesList.Add(previousAnimal);
             }
         }
 

@@ -57,11 +57,11 @@ public class CameraPlayerFollower : MonoBehaviour
         }
     }
 
-    public void SetPositionToShow(Vector3 v3)
+    public void SetPositionToShow(Vector3 position)
     {
         animalTarget = null;
         playerRb2d = null;
-        posTarget = v3;
+        posTarget = position;
     }
 
     public float GetCameraSpeed()

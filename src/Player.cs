@@ -604,7 +604,7 @@ public class Player : MonoBehaviour
         // The fly respawns 10 units behind the dead animal along its facing. This assumes
         // AnimalDirection casts to +1 or -1; for example, facing right (+1) at x = 50 gives x =
         // 40.
-        Vector3 v3 = new Vector3(currentControllingAnimal.transform.position.x - 10 * (int)currentControllingAnimal.AnimalDirectionProperty, AnimalSpawner.Instance.transform.position.y, AnimalSpawner.Instance.transform.position.z);
+        Vector3 respawnPosition = new Vector3(currentControllingAnimal.transform.position.x - 10 * (int)currentControllingAnimal.AnimalDirectionProperty, AnimalSpawner.Instance.transform.position.y, AnimalSpawner.Instance.transform.position.z);
         Animal.AnimalDirection newPlayerDirection = currentControllingAnimal.AnimalDirectionProperty;
 
         if (currentControllingAnimal.animalType != Animal.AnimalType.fly)
@@ -614,7 +614,7 @@ public class Player : MonoBehaviour
             newPlayerDirection = (Animal.AnimalDirection)((int)currentControllingAnimal.AnimalDirectionProperty * (-1));
         }
 
-        Animal newPlayer = AnimalSpawner.Instance.SpawnAnimal(Animal.AnimalType.fly, v3, newPlayerDirection, false);
+        Animal newPlayer = AnimalSpawner.Instance.SpawnAnimal(Animal.AnimalType.fly, respawnPosition, newPlayerDirection, false);
         Debug.LogWarningFormat(currentControllingAnimal, PLAYER_RICH_LOG, "Spawn fly afterNonAttackerDeath: " + currentControllingAnimal.name);
         newPlayer.playerCandidate = true;
         yield return new WaitForSeconds(1f);

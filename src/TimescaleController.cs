@@ -5,13 +5,13 @@ using System.Collections.Generic;
 /// Handle for one timescale request. Ids count up from zero across all tickets created.
 /// </summary>
 public class TimescaleTicket {
-    private static uint _id = 0;
+    private static uint nextId = 0;
     private uint id;
     private float factor = 1;
 
     public TimescaleTicket(float factor) {
-        this.id = _id;
-        _id++;
+        this.id = nextId;
+        nextId++;
 
         this.factor = factor;
     }
