@@ -27,8 +27,8 @@ public static class AchievementManager {
 	/// maps empty until LoadAchievementData is called again.
 	/// </summary>
 	static AchievementManager() {
-		achievementMap = new System.Collections.Generic.Dictionary<int, Achievement>();
-		messageAchievementMap = new System.Collections.Generic.Dictionary<string, int>();
+		achievementMap = new Dictionary<int, Achievement>();
+		messageAchievementMap = new Dictionary<string, int>();
 		obtainedCount = 0;
 		LoadAchievementData();
 	}

@@ -563,7 +563,7 @@ public class Animal : MonoBehaviour {
     public void InterruptJumpingHigher() {
 		if(tempMovementType == AnimalMovement.flying) {
 			// Only flyers lose their vertical speed here, and they stop lifting.
-			rigidBody2D.velocity = new Vector2(rigidBody2D.velocity.x, 0);;
+			rigidBody2D.velocity = new Vector2(rigidBody2D.velocity.x, 0);
 			jumpingHigher = false;
 		}
 	}

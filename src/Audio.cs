@@ -107,8 +107,7 @@ public class Audio : MonoBehaviour
 
     string GetPlatformsStreamAssetsPath(string relativePath)
     {
-        var platformStreamAssetsPath = Application.streamingAssetsPath + relativePath;
-        return platformStreamAssetsPath;
+        return Application.streamingAssetsPath + relativePath;
 
     }
 

@@ -79,7 +79,7 @@ public class UIMain : MonoBehaviour
 
     public void ResumeGame() {
         // Does nothing if PauseGame was never called.
-        if (timescaleTicket == default(TimescaleTicket)) return;
+        if (timescaleTicket == null) return;
 
         TimescaleController.ReleaseTimeScale(timescaleTicket);
     }
@@ -90,7 +90,7 @@ public class UIMain : MonoBehaviour
     public void AchievementObtainedHandle(int obtainedCount, int count) {
         // The knowledge bar shows the fraction of achievements obtained, so 3 of 12 fills it to
         // 0.25.
-        UpdateKnowledge((float)obtainedCount / (float)count);
+        UpdateKnowledge((float)obtainedCount / count);
     }
 
     public void EnoughAchievementsObtainedHandle(int obtainedCount, int count) {
