@@ -562,7 +562,7 @@ public class Player : MonoBehaviour
         {
             // Slow motion at 0.2x scale shows the attacker. The 0.2 s wait is scaled too, so it
             // lasts about 1 real second.
-            TimescaleTicket tsTicket = TimescaleController.SetTimeScale(0.2f);
+            TimescaleTicket tsTicket = TimescaleController.SetTimeScale(TimescaleVelocity.SLOW);
 
             cameraPlayerFollower.SetPositionToShow(attackerAnimal.transform.position);
 
@@ -593,7 +593,7 @@ public class Player : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         if (timescaleTicket == null)
         {
-            timescaleTicket = TimescaleController.SetTimeScale(5);
+            timescaleTicket = TimescaleController.SetTimeScale(TimescaleVelocity.FAST);
         }
         // This wait is scaled by the 5x time scale, so about 2 real seconds pass while the screen
         // is black.
