@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 2-7: the controlled animal's controls, score, meters, meals, death and hazards, and the food chain.</summary>
+/// <summary>The controlled animal's controls, score, meters, meals, death and hazards, and the food chain.</summary>
 public class PlayerTests : GameTest
 {
     private Player P { get { return scene.player; } }

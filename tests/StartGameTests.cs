@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1: start a game.</summary>
+/// <summary>Start a game.</summary>
 public class StartGameTests : GameTest
 {
     [Fact]

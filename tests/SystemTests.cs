@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using LoL = LoLSDK.LOLSDK;
 
-/// <summary>Job 15: achievements, the knowledge bar, the platform's progress and the victory; AchievementManager's rules.</summary>
+/// <summary>Achievements, the knowledge bar, the platform's progress and the victory; AchievementManager's rules.</summary>
 public class SystemAchievementTests : GameTest
 {
     [Fact]
@@ -135,7 +135,7 @@ public class SystemAchievementTests : GameTest
     }
 }
 
-/// <summary>Job 16: localized messages, queued, pausing the game while shown.</summary>
+/// <summary>Localized messages, queued, pausing the game while shown.</summary>
 public class SystemMessageTests : GameTest
 {
     [Fact]
@@ -163,7 +163,7 @@ public class SystemMessageTests : GameTest
     }
 }
 
-/// <summary>Job 17: clips from StreamingAssets, effects per event, ambience and the mute toggle.</summary>
+/// <summary>Clips from StreamingAssets, effects per event, ambience and the mute toggle.</summary>
 public class SystemSoundTests : GameTest
 {
     [Fact]
@@ -213,7 +213,7 @@ public class SystemSoundTests : GameTest
     }
 }
 
-/// <summary>Job 18: pause and resume; time-scale tickets.</summary>
+/// <summary>Pause and resume; time-scale tickets.</summary>
 public class SystemTimeTests : GameTest
 {
     [Fact]
@@ -255,7 +255,7 @@ public class SystemTimeTests : GameTest
     }
 }
 
-/// <summary>Job 19: the camera leads and zooms; the background follows and scrolls.</summary>
+/// <summary>The camera leads and zooms; the background follows and scrolls.</summary>
 public class SystemCameraTests : GameTest
 {
     private float ViewportX(Animal animal) { return scene.camera.WorldToViewportPoint(animal.transform.position).x; }
@@ -287,7 +287,7 @@ public class SystemCameraTests : GameTest
     }
 }
 
-/// <summary>Job 20: the food web panel.</summary>
+/// <summary>The food web panel.</summary>
 public class SystemFoodWebTests : GameTest
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using T = Animal.AnimalType;
 
-/// <summary>Jobs 8-14: carcasses, burrows and trees, the spawners, shrooms, NPC behaviour and ageing.</summary>
+/// <summary>Carcasses, burrows and trees, the spawners, shrooms, NPC behaviour and ageing.</summary>
 public class WorldTests : GameTest
 {
     private const Animal.AnimalDirection R = Animal.AnimalDirection.right, L = Animal.AnimalDirection.left;
